@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behavior yet.
+/// </summary>
+public class GameFinish : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+}
