@@ -187,9 +187,8 @@ namespace MelviNor.NinjaWorm.Core
                 _sfxMovement.Play();
             }
 
-            // The stop needs the walking and landing sounds to both be playing at once.
             if (_player.velocity.magnitude <= 5f &&
-                _sfxMovement.isPlaying && _sfxJumpDown.isPlaying &&
+                _sfxMovement.isPlaying && !_sfxJumpDown.isPlaying &&
                 PlayerProfile.Instance.VolumeOn)
             {
                 _sfxMovement.Stop();

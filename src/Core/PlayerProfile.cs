@@ -113,15 +113,14 @@ namespace MelviNor.NinjaWorm.Core
         public void LoadFullAccess()
         {
             // LoadDefaults has already saved before the flags below change, so the stored copy
-            // keeps the default locks until Save runs again. Unlocked is cleared on every stage,
-            // stage 1 included, while Active and Available are set.
+            // keeps the default locks until Save runs again.
             PlayerProfile.Instance.LoadDefaults();
 
             for (int i = 0; i < PlayerProfile.Instance.Stages.Count; i++)
             {
                 PlayerProfile.Instance.Stages[i].Active = true;
                 PlayerProfile.Instance.Stages[i].Available = true;
-                PlayerProfile.Instance.Stages[i].Unlocked = false;
+                PlayerProfile.Instance.Stages[i].Unlocked = true;
 
                 for (int cIndex = 0; cIndex < PlayerProfile.Instance.Stages[i].Chapters.Count; cIndex++)
                 {

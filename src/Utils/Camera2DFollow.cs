@@ -31,9 +31,7 @@ namespace MelviNor.NinjaWorm.Utils
 
         public Vector3 LastTargetPosition
         {
-            // The getter overwrites the stored value with the current target position, so reading
-            // it always returns where the target is now.
-            get { _lastTargetPosition = Target.position; return _lastTargetPosition; }
+            get { return _lastTargetPosition; }
             set { _lastTargetPosition = value; }
         }  
 
@@ -55,14 +53,12 @@ namespace MelviNor.NinjaWorm.Utils
         private void Start()
         {
             _target = Target;
-            _lastTargetPosition = LastTargetPosition;
+            _lastTargetPosition = Target.position;
         }
         private void FixedUpdate()
         {
             if (!GameManager.Instance.Paused)
             {
-                // Because the getter above returns the current position, this delta is always zero
-                // and the look-ahead only decays.
                 float xMoveDelta = (Target.position - LastTargetPosition).x;
 
                 bool updateLookAheadTarget = Mathf.Abs(xMoveDelta) > lookAheadMoveThreshold;
