@@ -15,6 +15,7 @@ var keys = new Dictionary<KeyCode, int>();
 
 Scenes.Hook();
 SceneManager.LoadScene(GameManager.ENTRY_SCENE);
+Host.Step();
 
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

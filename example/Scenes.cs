@@ -87,7 +87,7 @@ namespace MelviNor.NinjaWorm.Example
 
             GameObject sfxManager = Node(main.transform, "SfxManager");
             sfxManager.AddComponent<SfxManager>();
-            foreach (string sfx in new[] { "SfxRun", "SfxCountDown", "SfxDeath" }) Sound(sfxManager.transform, sfx, false, 2f);
+            foreach (string sfx in new[] { "SfxRun", "SfxCountDown", "SfxDeath" }) Sound(sfxManager.transform, sfx, false, 5f);
 
             GameObject guiCamera = Node(main.transform, "GuiCamera");
             GameObject canvas = Node(main.transform, "Canvas");
@@ -216,13 +216,14 @@ namespace MelviNor.NinjaWorm.Example
             Transform node = canvas;
             foreach (string segment in path.Split('/'))
             {
-                string[] parts = segment.TrimEnd('!').Split(':');
-                Transform child = node.Find(parts[0]);
+                string[] parts = segment.Split(':');
+                string name = parts[0].TrimEnd('!');
+                Transform child = node.Find(name);
                 if (child == null)
                 {
-                    child = Node(node, parts[0]).transform;
+                    child = Node(node, name).transform;
                     if (parts.Length > 1) AddComponent(child.gameObject, parts[1]);
-                    if (segment.EndsWith("!")) child.gameObject.SetActive(false);
+                    if (parts[0].EndsWith("!")) child.gameObject.SetActive(false);
                 }
                 node = child;
             }
