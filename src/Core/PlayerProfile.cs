@@ -112,8 +112,10 @@ namespace MelviNor.NinjaWorm.Core
 
         public void LoadFullAccess()
         {
-            // LoadDefaults has already saved before the flags below change, so the stored copy
-            // keeps the default locks until Save runs again.
+            // LoadDefaults appends to Stages, so the list is emptied first. It has already saved
+            // before the flags below change, so the stored copy keeps the default locks until Save
+            // runs again.
+            PlayerProfile.Instance.Stages.Clear();
             PlayerProfile.Instance.LoadDefaults();
 
             for (int i = 0; i < PlayerProfile.Instance.Stages.Count; i++)
