@@ -15,7 +15,7 @@ namespace MelviNor.NinjaWorm.Tests
 {
     /// <summary>
     /// Each test starts clean: the stand-in reset, PlayerPrefs emptied and kept off the user's file,
-    /// the profile cleared, no receipt, the machine online.
+    /// no receipt, the machine online.
     /// </summary>
     public abstract class Game
     {
@@ -27,7 +27,6 @@ namespace MelviNor.NinjaWorm.Tests
             PlayerPrefs.FilePath = null;
             Host.Reset();
             UnityPurchasing.Receipts.Clear();
-            PlayerProfile.Instance.Stages.Clear();
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Scenes.Hook();
         }

@@ -57,7 +57,6 @@ namespace MelviNor.NinjaWorm.Tests
             string stored = PlayerPrefs.GetString("PlayerProfile");
             Host.Reset();
             PlayerPrefs.SetString("PlayerProfile", stored);
-            Profile.Stages.Clear();
 
             StartGame();
 

@@ -112,10 +112,8 @@ namespace MelviNor.NinjaWorm.Core
 
         public void LoadFullAccess()
         {
-            // LoadDefaults appends to Stages, so the list is emptied first. It has already saved
-            // before the flags below change, so the stored copy keeps the default locks until Save
-            // runs again.
-            PlayerProfile.Instance.Stages.Clear();
+            // LoadDefaults has already saved before the flags below change, so the stored copy
+            // keeps the default locks until Save runs again.
             PlayerProfile.Instance.LoadDefaults();
 
             for (int i = 0; i < PlayerProfile.Instance.Stages.Count; i++)
@@ -133,12 +131,14 @@ namespace MelviNor.NinjaWorm.Core
         }
 
         /// <summary>
-        /// Appends to Stages, so it expects the empty list the constructor leaves. NextChapterIndex
-        /// is an index within the chapter's own stage. Chapter.Stage holds the stage Id, which
+        /// Empties Stages before adding the defaults, so it also serves a profile already in use
+        /// (LoadFullAccess, Initialize after Reset). NextChapterIndex is an index within the
+        /// chapter's own stage. Chapter.Stage holds the stage Id, which
         /// starts at 1, not the list index. Ends by saving, which overwrites any stored profile.
         /// </summary>
         public void LoadDefaults()
         {
+            Stages.Clear();
             VolumeOn = true;
             PlayerController = 1;
             LastUnlockedStageIndex = 0;
