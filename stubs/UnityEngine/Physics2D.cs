@@ -138,13 +138,8 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
-            foreach (Rigidbody2D body in Host.Components.OfType<Rigidbody2D>().ToArray())
+            foreach (Rigidbody2D body in Host.Components.OfType<Rigidbody2D>().Where(Host.IsRunnable).ToArray())
             {
-                if (body.Destroying || !body.gameObject.activeInHierarchy)
-                {
-                    continue;
-                }
-
                 if (!body.isKinematic)
                 {
                     body.velocity += gravity * body.gravityScale * dt;
@@ -155,6 +150,7 @@ namespace UnityEngine
             }
 
             List<BoxCollider2D> colliders = LiveColliders();
+            Rigidbody2D[] bodies = colliders.Select(BodyOf).ToArray();
             Dictionary<(int, int), Contact> contacts = new Dictionary<(int, int), Contact>();
             for (int i = 0; i < colliders.Count; i++)
             {
@@ -162,8 +158,8 @@ namespace UnityEngine
                 {
                     BoxCollider2D a = colliders[i];
                     BoxCollider2D b = colliders[j];
-                    Rigidbody2D bodyA = BodyOf(a);
-                    Rigidbody2D bodyB = BodyOf(b);
+                    Rigidbody2D bodyA = bodies[i];
+                    Rigidbody2D bodyB = bodies[j];
                     if ((bodyA == null && bodyB == null) || ReferenceEquals(bodyA, bodyB))
                     {
                         continue;

@@ -29,10 +29,9 @@ namespace UnityEngine.SceneManagement
         {
             foreach (GameObject go in Host.Objects.ToArray())
             {
-                if (go.transform.parent == null && !go.Kept && !go.Destroying)
+                if (go.transform.parent == null && !go.Kept)
                 {
-                    Host.MarkTree(go, false);
-                    Host.PendingDestroys.Add(go);
+                    Object.Destroy(go);
                 }
             }
 
