@@ -15,7 +15,7 @@ namespace MelviNor.NinjaWorm.Tests
 {
     /// <summary>
     /// Each test starts clean: the stand-in reset, PlayerPrefs emptied and kept off the user's file,
-    /// no receipt, the machine online.
+    /// no receipt, the machine online, the screen 1920 x 1080.
     /// </summary>
     public abstract class Game
     {
@@ -26,6 +26,7 @@ namespace MelviNor.NinjaWorm.Tests
         {
             PlayerPrefs.FilePath = null;
             Host.Reset();
+            (Screen.width, Screen.height) = (1920, 1080);
             UnityPurchasing.Receipts.Clear();
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Scenes.Hook();

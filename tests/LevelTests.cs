@@ -326,7 +326,7 @@ namespace MelviNor.NinjaWorm.Tests
 
             Vector3 local = piston.transform.InverseTransformPoint(target.position);
             Assert.Equal(0f, local.x, 3);
-            Assert.True(local.y < 0f);
+            Assert.True(local.y > 0f);
             Assert.Equal(3f, follower.transform.position.y, 3);
         }
 
@@ -350,6 +350,10 @@ namespace MelviNor.NinjaWorm.Tests
                 Assert.Equal(Worm.position.y, t.position.y, 2);
                 Assert.Equal((0f, 1f), (t.rotation.z, t.rotation.w));
             }
+
+            // Over nothing the probes' rays hit only the worm, and no step throws.
+            Worm.position = new Vector3(100f, 0.5f, 0f);
+            Assert.DoesNotContain("Exception", Printed(() => Host.Step()));
         }
 
         [Fact]

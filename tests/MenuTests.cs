@@ -1,5 +1,6 @@
 using MelviNor.NinjaWorm.Core;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -171,6 +172,19 @@ namespace MelviNor.NinjaWorm.Tests
             Host.Step(5);
             Assert.False(run.isPlaying);
             Assert.Equal("00:14", TextOf("InGame/ScoreBoard/Timer/TimerBar/Counter"));
+
+            // Back in the main menu, the reloaded stage list starts the chapter once a click.
+            Click("InGame/Pause");
+            Click("InGame/PauseMenu/Buttons/MainMenu");
+            Click("AreYouSurePanel/Buttons/OK");
+            Host.Step();
+            Click(Play);
+            int loads = 0;
+            UnityAction<Scene, LoadSceneMode> count = (scene, mode) => loads++;
+            SceneManager.sceneLoaded += count;
+            Click(Chapter1);
+            SceneManager.sceneLoaded -= count;
+            Assert.Equal(1, loads);
         }
 
         [Fact]

@@ -40,6 +40,18 @@ namespace MelviNor.NinjaWorm.Tests
             Assert.Equal(0.5f, Worm.position.y, 2);
             Assert.True(Anim.GetBool("Grounded"));
             Assert.True(Sound("SfxJumpDown").isPlaying);
+
+            // The zones follow the screen's size: 960 wide, x 200 is past the left sixth.
+            Screen.width = 960;
+            Touch(200, 10);
+            Assert.InRange(Worm.position.x, 3.9f, 4.1f);
+            Screen.width = 1920;
+
+            // Walking off the ledge ends grounding, so the jump zone does nothing in the air.
+            Touch(600, 175);
+            Assert.False(Anim.GetBool("Grounded"));
+            Touch(1700, 5);
+            Assert.True(Anim.GetFloat("VerticalSpeed") < 0f);
         }
 
         [Fact]

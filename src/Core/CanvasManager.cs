@@ -1225,8 +1225,9 @@ namespace MelviNor.NinjaWorm.Core
                     if (currentChapter == -1) currentChapter = 4;
 
                     // sceneName, currentStage and currentChapter are locals captured per chapter,
-                    // so each circle's listener starts its own chapter. A listener is added each
-                    // time the stages are reloaded; existing ones are not removed first.
+                    // so each circle's listener starts its own chapter. The stages are reloaded on
+                    // each visit, so the earlier listener is removed first.
+                    RemoveListeners(circle);
                     AddListener(circle, () => PlayChapter(currentStage, currentChapter, sceneName));
                     if (chapter.Finished)
                     {

@@ -25,6 +25,8 @@ namespace MelviNor.NinjaWorm.Core
 
         private IStoreController _controller;
         private IExtensionProvider _extensions;
+        private IEnumerator _interstitialAdWhenReady;
+        private IEnumerator _rewardedVideoAdWhenReady;
 
         #region properties
 
@@ -181,7 +183,7 @@ namespace MelviNor.NinjaWorm.Core
             if (IsUnityAdsAvailable && !PlayerProfile.Instance.HasPremium)
             {
                 print("MonetizationManager.ShowInterstitialAdWhenReady");
-                StartCoroutine(ShowInterstitialAdWhenReady());
+                StartCoroutine(_interstitialAdWhenReady = ShowInterstitialAdWhenReady());
             }
         }
 
@@ -206,7 +208,7 @@ namespace MelviNor.NinjaWorm.Core
         void OnInterstitialCompleted(ShowResult result)
         {
             PlayerProfile.Instance.AdsIndicator = 0;
-            StopCoroutine(ShowInterstitialAdWhenReady());
+            StopCoroutine(_interstitialAdWhenReady);
         }
 
         public void ShowRewardedVideoAd()
@@ -215,7 +217,7 @@ namespace MelviNor.NinjaWorm.Core
             if (IsUnityAdsAvailable && !PlayerProfile.Instance.HasPremium)
             {
                 print("MonetizationManager.ShowRewardedVideoAdWhenReady");
-                StartCoroutine(ShowRewardedVideoAdWhenReady());
+                StartCoroutine(_rewardedVideoAdWhenReady = ShowRewardedVideoAdWhenReady());
             }
         }
 
@@ -248,7 +250,7 @@ namespace MelviNor.NinjaWorm.Core
                     break;
             }
 
-            StopCoroutine(ShowRewardedVideoAdWhenReady());
+            StopCoroutine(_rewardedVideoAdWhenReady);
         }
 
         void GoToCheckPoint()

@@ -14,6 +14,7 @@ namespace MelviNor.NinjaWorm.Core
         private bool _leftButtonPressed;
         private bool _rightButtonPressed;
         private bool _isGrounded;
+        private int _groundContacts;
         private float AnimVelY;
 
         private float AnimVelX;
@@ -27,12 +28,12 @@ namespace MelviNor.NinjaWorm.Core
 
 
         /// <summary>
-        /// These are computed once, when the component is created, from the screen size at that
-        /// moment. The left button zone is the first sixth of the width, and touches count only in
-        /// the lower half of the height.
+        /// These are computed each step in TouchScreenMovement from the current screen size. The
+        /// left button zone is the first sixth of the width, and touches count only in the lower
+        /// half of the height.
         /// </summary>
-        private float areaX = Screen.width / 6f;
-        private float areaY = Screen.height / 2f;
+        private float areaX;
+        private float areaY;
 
 
         public virtual float Horizontal
@@ -197,6 +198,9 @@ namespace MelviNor.NinjaWorm.Core
 
         void TouchScreenMovement()
         {
+            areaX = Screen.width / 6f;
+            areaY = Screen.height / 2f;
+
             if (Input.touchCount > 0)
             {
                 foreach (Touch t in Input.touches)
@@ -377,6 +381,7 @@ namespace MelviNor.NinjaWorm.Core
             if (collider.tag == "zemin" || collider.tag == "KucukTas" || collider.tag == "hareketli" ||
                 collider.tag == "StrapMovingRight" || collider.tag == "StrapMovingLeft")
             {
+                _groundContacts++;
                 // Landing sound plays only on the transition from airborne to grounded, not on
                 // every contact.
                 if (!_isGrounded)
@@ -411,6 +416,13 @@ namespace MelviNor.NinjaWorm.Core
 
         void OnTriggerExit2D(Collider2D collider)
         {
+            if (collider.tag == "zemin" || collider.tag == "KucukTas" || collider.tag == "hareketli" ||
+                collider.tag == "StrapMovingRight" || collider.tag == "StrapMovingLeft")
+            {
+                // Leaving the last ground piece (walking off a ledge) ends grounding.
+                _groundContacts--;
+                if (_groundContacts == 0) _isGrounded = false;
+            }
             if (collider.tag == "hareketli")
             {
                 // Restores the parent captured in Awake.

@@ -26,7 +26,7 @@ namespace MelviNor.NinjaWorm.Utils
 
                 // Angle from this object's up axis to the target in local space; rotating by its
                 // negative turns it toward the target each step.
-                targetAngle = Mathf.Atan2(-relativePos.x, -relativePos.y) * Mathf.Rad2Deg;
+                targetAngle = Mathf.Atan2(relativePos.x, relativePos.y) * Mathf.Rad2Deg;
 
                 transform.Rotate(0.0f, 0.0f, -targetAngle, Space.Self);
             }
