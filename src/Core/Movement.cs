@@ -376,10 +376,16 @@ namespace MelviNor.NinjaWorm.Core
             _leftButtonPressed = false;
         }
 
+        // Enter and Exit count the same pieces, so the ground count stays right.
+        private static bool IsGround(Collider2D collider)
+        {
+            return collider.tag == "zemin" || collider.tag == "KucukTas" || collider.tag == "hareketli" ||
+                collider.tag == "StrapMovingRight" || collider.tag == "StrapMovingLeft";
+        }
+
         void OnTriggerEnter2D(Collider2D collider)
         {
-            if (collider.tag == "zemin" || collider.tag == "KucukTas" || collider.tag == "hareketli" ||
-                collider.tag == "StrapMovingRight" || collider.tag == "StrapMovingLeft")
+            if (IsGround(collider))
             {
                 _groundContacts++;
                 // Landing sound plays only on the transition from airborne to grounded, not on
@@ -416,8 +422,7 @@ namespace MelviNor.NinjaWorm.Core
 
         void OnTriggerExit2D(Collider2D collider)
         {
-            if (collider.tag == "zemin" || collider.tag == "KucukTas" || collider.tag == "hareketli" ||
-                collider.tag == "StrapMovingRight" || collider.tag == "StrapMovingLeft")
+            if (IsGround(collider))
             {
                 // Leaving the last ground piece (walking off a ledge) ends grounding.
                 _groundContacts--;
