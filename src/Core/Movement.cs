@@ -208,14 +208,12 @@ namespace MelviNor.NinjaWorm.Core
                     TouchPhase touchPhase = t.phase;
                     Vector2 touchPosition = t.position;
 
-                    // touchY holds the horizontal screen coordinate and touchX the vertical one.
-                    // All the comparisons below follow these names.
-                    float touchY = touchPosition.x;
-                    float touchX = touchPosition.y;
+                    float touchX = touchPosition.x;
+                    float touchY = touchPosition.y;
 
-                    if (touchX < areaY)
+                    if (touchY < areaY)
                     {
-                        if (touchY < Screen.width / 2f)
+                        if (touchX < Screen.width / 2f)
                         {
                             // With only one finger down, a touch in the move zone releases jump. A
                             // second finger is needed to move and jump together.
@@ -224,31 +222,31 @@ namespace MelviNor.NinjaWorm.Core
                                 JumpButtonReleased();
                             }
 
-                            if (touchY > 0f && touchY < areaX)
+                            if (touchX > 0f && touchX < areaX)
                             {
                                 _leftButtonPressed = (touchPhase != TouchPhase.Ended);
                             }
 
-                            if (touchY > areaX)
+                            if (touchX > areaX)
                             {
                                 _rightButtonPressed = (touchPhase != TouchPhase.Ended);
                             }
 
                             // Sliding a held finger across the areaX boundary switches direction
                             // without lifting the finger.
-                            if (_leftButtonPressed && touchPhase == TouchPhase.Moved && touchY > areaX)
+                            if (_leftButtonPressed && touchPhase == TouchPhase.Moved && touchX > areaX)
                             {
                                 RightButtonPressed();
                             }
 
-                            if (_rightButtonPressed && touchPhase == TouchPhase.Moved && touchY < areaX)
+                            if (_rightButtonPressed && touchPhase == TouchPhase.Moved && touchX < areaX)
                             {
                                 LeftButtonPressed();
                             }
                         }
 
                         // The rightmost fifth of the width is the jump zone.
-                        if (touchY > Screen.width / 5f * 4)
+                        if (touchX > Screen.width / 5f * 4)
                         {
                             // With only one finger down, a touch in the jump zone releases both
                             // move buttons.
