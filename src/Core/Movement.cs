@@ -20,7 +20,7 @@ namespace MelviNor.NinjaWorm.Core
         private float AnimVelX;
 
         private AudioSource _sfxMovement, _sfxJumpUp, _sfxJumpDown;
-        private Transform _localTransform;
+        private Transform _originalParent;
         public float Speed = 250f;
         public float JumpForce = 40000f;
         public float RotationLimit = 90f;
@@ -50,7 +50,7 @@ namespace MelviNor.NinjaWorm.Core
         {
             _player = transform.GetComponent<Rigidbody2D>();
             _anim = PlayerSprite.GetComponent<Animator>();
-            _localTransform = transform.parent;
+            _originalParent = transform.parent;
             _sfxMovement = _player.transform.Find("SfxMovement").gameObject.GetComponent<AudioSource>();
             _sfxJumpUp = _player.transform.Find("SfxJumpUp").gameObject.GetComponent<AudioSource>();
             _sfxJumpDown = _player.transform.Find("SfxJumpDown").gameObject.GetComponent<AudioSource>();
@@ -331,7 +331,7 @@ namespace MelviNor.NinjaWorm.Core
                 _player.AddForce(Vector2.up * force, ForceMode2D.Force);
                 // Detaches the player from any moving platform so the jump isn't carried along
                 // with it.
-                transform.parent = _localTransform;
+                transform.parent = _originalParent;
             }
         }
 
@@ -429,7 +429,7 @@ namespace MelviNor.NinjaWorm.Core
             if (collider.tag == "hareketli")
             {
                 // Restores the parent captured in Awake.
-                transform.parent = _localTransform;
+                transform.parent = _originalParent;
                 transform.rotation = Quaternion.identity;
             }
         }
