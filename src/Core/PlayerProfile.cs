@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MelviNor.NinjaWorm.Core;
 using UnityEngine;
 using System;
 
@@ -61,8 +60,8 @@ namespace MelviNor.NinjaWorm.Core
         /// 1 means touchpad and 2 means arrows. Any other value makes both checks false; the
         /// default is 1.
         /// </summary>
-        public bool PlayerControllerIsTouchpad => PlayerController == 1;
-        public bool PlayerControllerIsArrows => PlayerController == 2;
+        public bool PlayerControllerIsTouchpad => PlayerController == (int)Utils.PlayerController.Touchpad;
+        public bool PlayerControllerIsArrows => PlayerController == (int)Utils.PlayerController.Arrows;
 
         public Stage CurrentStage()
         {
@@ -94,7 +93,7 @@ namespace MelviNor.NinjaWorm.Core
                 return CurrentStage();
             }
 
-            return Stages[(CurrentStageIndex + 1)];
+            return Stages[CurrentStageIndex + 1];
         }
 
         /// <summary>
@@ -140,7 +139,7 @@ namespace MelviNor.NinjaWorm.Core
         {
             Stages.Clear();
             VolumeOn = true;
-            PlayerController = 1;
+            PlayerController = (int)Utils.PlayerController.Touchpad;
             LastUnlockedStageIndex = 0;
             LastPlayedChapter = 1;
             CurrentStageIndex = 0;
@@ -816,7 +815,7 @@ namespace MelviNor.NinjaWorm.Core
             // This is 1 minus the share collected. For example, 5 of 20 apples gives 0.75, 20 of
             // 20 gives 0, and collecting more than needed goes below 0. A target of 0 divides by
             // zero, which in float gives infinity or NaN rather than throwing.
-            return 1.0f - (((float)currentChapter.CollectedApples) / ((float)currentChapter.NeededApplesToGetStars));
+            return 1.0f - ((float)currentChapter.CollectedApples / currentChapter.NeededApplesToGetStars);
         }
 
         private void CalculateStarForApples()
@@ -871,10 +870,10 @@ namespace MelviNor.NinjaWorm.Core
                     // runs past the end of Stages.
                     if (!Stages[i].IsLast)
                     {
-                        if (!Stages[(i + 1)].Unlocked)
+                        if (!Stages[i + 1].Unlocked)
                         {
-                            Stages[(i + 1)].Active = true;
-                            Stages[(i + 1)].Unlocked = true;
+                            Stages[i + 1].Active = true;
+                            Stages[i + 1].Unlocked = true;
                         }
 
                         // The next stage's first chapter opens only once chapter index 4 of this
@@ -882,9 +881,9 @@ namespace MelviNor.NinjaWorm.Core
                         // fixed 4 assumes exactly five chapters per stage, as LoadDefaults builds.
                         // LastUnlockedStageIndex moves only in this branch, so it can trail the
                         // Unlocked flags.
-                        if (Stages[(i + 1)].Unlocked && Stages[(i)].Chapters[4].Active && !Stages[(i + 1)].Chapters[0].Active)
+                        if (Stages[i + 1].Unlocked && Stages[i].Chapters[4].Active && !Stages[i + 1].Chapters[0].Active)
                         {
-                            Stages[(i + 1)].Chapters[0].Active = true;
+                            Stages[i + 1].Chapters[0].Active = true;
                             LastUnlockedStageIndex = i + 1;
                         }
                     }
@@ -943,7 +942,7 @@ namespace MelviNor.NinjaWorm.Core
 
                 if (CurrentStage().Chapters[4].Active)
                 {
-                    LastUnlockedStageIndex = (CurrentStageIndex + 1);
+                    LastUnlockedStageIndex = CurrentStageIndex + 1;
                     NextStage().Chapters[0].Active = true;
                 }
             }
