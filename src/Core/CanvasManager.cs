@@ -1305,8 +1305,8 @@ namespace MelviNor.NinjaWorm.Core
             CancelInvoke("CalculateTimerBar");
             ShowHideInGameButtons(false);
 
-            var starPanel = FinishPanel.Find("StarPanel").transform;
-            var textPanel = FinishPanel.Find("TextPanel").transform;
+            var starPanel = FinishPanel.Find("StarPanel");
+            var textPanel = FinishPanel.Find("TextPanel");
 
             for (int i = 1; i <= 3; i++)
             {

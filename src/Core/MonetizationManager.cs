@@ -195,8 +195,7 @@ namespace MelviNor.NinjaWorm.Core
                 yield return new WaitForSeconds(0.25f);
             }
 
-            ShowAdPlacementContent ad = null;
-            ad = Monetization.GetPlacementContent(UNITY_ADS_INTERSTITIAL_ID) as ShowAdPlacementContent;
+            ShowAdPlacementContent ad = Monetization.GetPlacementContent(UNITY_ADS_INTERSTITIAL_ID) as ShowAdPlacementContent;
 
             if (ad != null)
             {
@@ -228,8 +227,7 @@ namespace MelviNor.NinjaWorm.Core
                 yield return new WaitForSeconds(0.25f);
             }
 
-            ShowAdPlacementContent ad = null;
-            ad = Monetization.GetPlacementContent(UNITY_ADS_REWARDEDVIDEO_ID) as ShowAdPlacementContent;
+            ShowAdPlacementContent ad = Monetization.GetPlacementContent(UNITY_ADS_REWARDEDVIDEO_ID) as ShowAdPlacementContent;
 
             if (ad != null)
             {

@@ -41,8 +41,7 @@ namespace MelviNor.NinjaWorm.Utils
                 // Lerp with 0.01 toward a point one unit lower moves the door 0.01 units per
                 // physics step.
                 Kapi.transform.position = Vector3.Lerp(KapiPos, KapiPosChanged, 0.01f);
-                gameObject.transform.position = Vector3.Lerp(new Vector3(transform.position.x, transform.position.y, transform.position.z),
-                    BaglantiTasPos, 0.01f);
+                gameObject.transform.position = Vector3.Lerp(transform.position, BaglantiTasPos, 0.01f);
 
                 // The two wheels turn in opposite directions by the same step so they look geared
                 // together.

@@ -1,4 +1,3 @@
-using MelviNor.NinjaWorm.Utils;
 using UnityEngine;
 using MelviNor.NinjaWorm.Core;
 

@@ -19,7 +19,6 @@ namespace MelviNor.NinjaWorm.Utils
         private Vector3 StartPosition;
         private Vector3 EndPosition;
         private bool OnTheMove;
-        private float[] StartHiz;
 
         private float[] _relatedObjectRotatorsSpeed;
 

@@ -21,12 +21,11 @@ namespace MelviNor.NinjaWorm.Utils
         {
             if (piston)
             {
-                float targetAngle = 0;
                 Vector3 relativePos = transform.InverseTransformPoint(target.position);
 
                 // Angle from this object's up axis to the target in local space; rotating by its
                 // negative turns it toward the target each step.
-                targetAngle = Mathf.Atan2(relativePos.x, relativePos.y) * Mathf.Rad2Deg;
+                float targetAngle = Mathf.Atan2(relativePos.x, relativePos.y) * Mathf.Rad2Deg;
 
                 transform.Rotate(0.0f, 0.0f, -targetAngle, Space.Self);
             }
