@@ -70,13 +70,13 @@ namespace MelviNor.NinjaWorm.Utils
                 {
                     if (RelatedObjects[i] != null)
                     {
-                        RelatedObjects[i].gameObject.GetComponent<Transform>().position = _relatedPositions[i];
-                        RelatedObjects[i].gameObject.GetComponent<Transform>().rotation = _relatedRotations[i];
-                        if (RelatedObjects[i].gameObject.GetComponent<Rigidbody2D>())
-                            RelatedObjects[i].gameObject.GetComponent<Rigidbody2D>().isKinematic = _relatedKinematicStatuses[i];
+                        RelatedObjects[i].transform.position = _relatedPositions[i];
+                        RelatedObjects[i].transform.rotation = _relatedRotations[i];
+                        if (RelatedObjects[i].GetComponent<Rigidbody2D>())
+                            RelatedObjects[i].GetComponent<Rigidbody2D>().isKinematic = _relatedKinematicStatuses[i];
 
-                        if (RelatedObjects[i].gameObject.GetComponent<MovingPlatform>())
-                            RelatedObjects[i].gameObject.GetComponent<MovingPlatform>().enabled = _relatedMovingPlatformStatuses[i];
+                        if (RelatedObjects[i].GetComponent<MovingPlatform>())
+                            RelatedObjects[i].GetComponent<MovingPlatform>().enabled = _relatedMovingPlatformStatuses[i];
 
                         if (RelatedObjects[i].GetComponent<ObjectRotator>() != null)
                         {
@@ -153,7 +153,7 @@ namespace MelviNor.NinjaWorm.Utils
         public void GoToCheckPoint()
         {
             // Requires KillZoneCollision to be set, since it is hidden in the inspector.
-            GameObject player = KillZoneCollision.gameObject;
+            GameObject player = KillZoneCollision;
             Vector3 position = GameManager.Instance.ActiveCheckpoint.transform.position;
             player.transform.position = position;
             // Toggling kinematic on and back off clears the body's velocity so the player does not

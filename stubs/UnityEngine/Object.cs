@@ -102,8 +102,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
